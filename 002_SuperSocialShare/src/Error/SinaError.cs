@@ -1,0 +1,17 @@
+using System.Runtime.Serialization;
+
+namespace SuperSocialShare.Error
+{
+    /// <summary>
+    /// Reads the error_code and error fields defined on the base class.
+    /// </summary>
+    [DataContract]
+    public class SinaError : ErrorBase
+    {
+
+        public SinaError()
+        {
+
+        }
+    }
+}
