@@ -10,6 +10,14 @@ namespace SuperSocialShare
 {
     internal enum ContentType { APPLICATION_X_WWW_FORM_URLENCODED, MULTIPART_FORM_DATA }
     /// <summary>
+    /// The method strings that BeginRequest takes; only POST is told apart.
+    /// </summary>
+    internal static class HttpMethod
+    {
+        public const string GET = "GET";
+        public const string POST = "POST";
+    }
+    /// <summary>
     /// Sends one request asynchronously and raises RequestCompleted with either the body or the
     /// error. User data and the boundary are instance fields, so an instance handles one request at
     /// a time.

@@ -5,6 +5,26 @@ using System.Text.RegularExpressions;
 
 namespace SuperSocialShare
 {
+    /// <summary>
+    /// One named value of a request. A byte[] value is binary data: it is sent as a file part and
+    /// left out of query strings.
+    /// </summary>
+    internal class RequestParameter
+    {
+        public RequestParameter(string name, object value)
+        {
+            Name = name;
+            Value = value;
+        }
+
+        public string Name { get; private set; }
+        public object Value { get; private set; }
+
+        public bool IsBinaryData
+        {
+            get { return Value is byte[]; }
+        }
+    }
 
     /// <summary>
     /// Orders parameters by Name using the current culture, so the order can differ between device

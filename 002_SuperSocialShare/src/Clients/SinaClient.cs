@@ -147,7 +147,7 @@ namespace SuperSocialShare.Clients
                 requester.PostContentType = ContentType.APPLICATION_X_WWW_FORM_URLENCODED;
                 requester.Parameters.Add(new RequestParameter("access_token", info.AccessToken));
                 // The status text is URL-encoded here before it is added to the request.
-                requester.Parameters.Add(new RequestParameter("status", System.Net.HttpUtility.UrlEncode(text)));
+                requester.Parameters.Add(new RequestParameter("status", System.Net.WebUtility.UrlEncode(text)));
                 requester.RequestCompleted += new RequestCompletedEventHandler(requester_RequestCompleted);
                 requester.BeginRequest(this.UpdateStatusUrl, 2, HttpMethod.POST);
             }
@@ -166,7 +166,7 @@ namespace SuperSocialShare.Clients
                 HttpWebRequester requester = new HttpWebRequester();
                 requester.PostContentType = ContentType.MULTIPART_FORM_DATA;
                 requester.Parameters.Add(new RequestParameter("access_token", info.AccessToken));
-                requester.Parameters.Add(new RequestParameter("status", System.Net.HttpUtility.UrlEncode(text)));
+                requester.Parameters.Add(new RequestParameter("status", System.Net.WebUtility.UrlEncode(text)));
                 requester.Parameters.Add(new RequestParameter("pic", imgdata));
                 requester.RequestCompleted += new RequestCompletedEventHandler(requester_RequestCompleted);
                 requester.BeginRequest(this.UploadImageUrl, 2, HttpMethod.POST);

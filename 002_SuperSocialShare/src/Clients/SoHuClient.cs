@@ -86,7 +86,7 @@ namespace SuperSocialShare.Clients
             {
                 var req = new HttpWebRequester();
                 req.PostContentType = ContentType.APPLICATION_X_WWW_FORM_URLENCODED;
-                req.Parameters.Add(new RequestParameter("status", System.Net.HttpUtility.UrlEncode(text)));
+                req.Parameters.Add(new RequestParameter("status", System.Net.WebUtility.UrlEncode(text)));
                 req.Authorization = "OAuth2 " + info.AccessToken;
                 req.RequestCompleted += new RequestCompletedEventHandler(requester_RequestCompleted);
                 req.BeginRequest(this.UpdateStatusUrl, 1, HttpMethod.POST);
@@ -101,7 +101,7 @@ namespace SuperSocialShare.Clients
             {
                 var req = new HttpWebRequester();
                 req.PostContentType = ContentType.MULTIPART_FORM_DATA;
-                req.Parameters.Add(new RequestParameter("status", System.Net.HttpUtility.UrlEncode(text)));
+                req.Parameters.Add(new RequestParameter("status", System.Net.WebUtility.UrlEncode(text)));
                 req.Parameters.Add(new RequestParameter("pic", imgdata));
                 req.Authorization = "OAuth2 " + info.AccessToken;
                 req.RequestCompleted += new RequestCompletedEventHandler(requester_RequestCompleted);
