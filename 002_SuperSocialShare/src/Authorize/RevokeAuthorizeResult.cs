@@ -2,6 +2,7 @@ using System.Runtime.Serialization;
 
 namespace  SuperSocialShare.Authorize
 {
+    [DataContract]
     public class RevokeAuthorizeResult
     {
         public virtual bool IsSuccess { get; set; }

@@ -109,14 +109,10 @@ namespace SuperSocialShare.Clients
             SinaAuthorizeInfo info = AuthorizeManager.GetAuthorizeInfo(this.SocialType) as SinaAuthorizeInfo;
             if (info != null)
             {
-                Dictionary<string, object> dict = new Dictionary<string, object>()
-                                                {
-                                                    {"access_token", info.AccessToken},
-                                                };
-                string url = Utility.BuildQueryString(this.RevokeAuthorizeUrl, dict);
                 HttpWebRequester requester = new HttpWebRequester();
+                requester.Parameters.Add(new RequestParameter("access_token", info.AccessToken));
                 requester.RequestCompleted += new RequestCompletedEventHandler(requester_RequestCompleted);
-                requester.BeginRequest(url, 3, HttpMethod.GET);
+                requester.BeginRequest(this.RevokeAuthorizeUrl, 3, HttpMethod.GET);
             }
         }
 

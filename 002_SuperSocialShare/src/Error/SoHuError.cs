@@ -6,6 +6,7 @@ namespace SuperSocialShare.Error
     /// Takes its error code from the reply's "code" field; Message still comes from "error" on the
     /// base class.
     /// </summary>
+    [DataContract]
     public class SoHuError : ErrorBase
     {
         [DataMember]
