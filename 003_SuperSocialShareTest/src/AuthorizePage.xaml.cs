@@ -69,7 +69,7 @@ namespace SuperSocialShareTest
             // were.
             switch(App.SocialType)
             {
-                case SocialType.QQ:
+                case SocialType.Tencent:
                     AuthorizeControl.Client.ClientId = TencentAppKey;
                     AuthorizeControl.Client.ClientSecret = TencentAppSecret;
                     AuthorizeControl.Client.CallbackUrl = TencentCallbackUrl;
@@ -79,7 +79,7 @@ namespace SuperSocialShareTest
                     AuthorizeControl.Client.ClientSecret = SinaAppSecret;
                     AuthorizeControl.Client.CallbackUrl = SinaCallbackUrl;
                     break;
-                case SocialType.Kaixin:
+                case SocialType.KaiXin:
                     AuthorizeControl.Client.ClientId = KaixinAppKey;
                     AuthorizeControl.Client.ClientSecret = KaixinAppSecret;
                     AuthorizeControl.Client.CallbackUrl = KaixinCallbackUrl;

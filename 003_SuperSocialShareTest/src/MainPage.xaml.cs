@@ -34,7 +34,7 @@ namespace SuperSocialShareTest
         /// </summary>
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
-            process(SocialType.QQ);
+            process(SocialType.Tencent);
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace SuperSocialShareTest
         /// </summary>
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
-            process(SocialType.Kaixin);
+            process(SocialType.KaiXin);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace SuperSocialShareTest
 
             switch (type)
             {
-                case SocialType.Kaixin:
+                case SocialType.KaiXin:
                     // A new client on every tap, so handlers subscribed on an earlier client stay
                     // with that old object.
                     App.CurrentClient = new KaixinClient();
@@ -98,7 +98,7 @@ namespace SuperSocialShareTest
                 case SocialType.SoHu:
                     App.CurrentClient = new SoHuClient();
                     break;
-                case SocialType.QQ:
+                case SocialType.Tencent:
                     App.CurrentClient = new TencentClient();
                     break;
             }

@@ -30,10 +30,10 @@ namespace SuperSocialShareTest
                 case SocialType.Renren:
                     tip = "分享到人人网";
                     break;
-                case SocialType.QQ:
+                case SocialType.Tencent:
                     tip = "分享到腾讯微博";
                     break;
-                case SocialType.Kaixin:
+                case SocialType.KaiXin:
                     tip = "分享到开心网";
                     break;
                 case SocialType.SoHu:
