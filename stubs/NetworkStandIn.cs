@@ -247,7 +247,7 @@ namespace SuperSocialShare.Stubs
         private Reply Profile(Call call)
         {
             var grant = Holder(call);
-            if (grant == null) return Error(call, RefusedTokenCodes[call.Network], "invalid_access_token");
+            if (grant == null) return Refused(call);
             string uid = call.Param("uid");
             if (uid != null && uid != grant.Account.Id) return Error(call, 400, "no such user");
             return Json(new { screen_name = grant.Account.Name, name = grant.Account.Name, id = grant.Account.Id });
@@ -258,7 +258,7 @@ namespace SuperSocialShare.Stubs
             return call =>
             {
                 var grant = Holder(call);
-                if (grant == null) return Error(call, RefusedTokenCodes[call.Network], "invalid_access_token");
+                if (grant == null) return Refused(call);
                 string text = call.Param(textField);
                 // Sina's and SoHu's clients URL-encode the status: a form body's decoding undoes
                 // that, a multipart body keeps it.
@@ -277,7 +277,7 @@ namespace SuperSocialShare.Stubs
         private Reply UploadPicture(Call call)
         {
             var grant = Holder(call);
-            if (grant == null) return Error(call, RefusedTokenCodes[call.Network], "invalid_access_token");
+            if (grant == null) return Refused(call);
             if (!call.Files.TryGetValue("pic", out var picture)) return Error(call, 400, "no picture");
             string address = "http://img.t.163.com/" + (pictures.Count + 1) + Path.GetExtension(picture.FileName);
             pictures[address] = picture;
@@ -288,7 +288,7 @@ namespace SuperSocialShare.Stubs
         {
             if (!tokens.TryGetValue(call.Param("access_token") ?? string.Empty, out var grant) || !grant.IsActive)
             {
-                var error = Error(call, 21332, "invalid_access_token");
+                var error = Refused(call);
                 error.Status = 400;
                 return error;
             }
@@ -333,6 +333,11 @@ namespace SuperSocialShare.Stubs
         private static string NewSecret()
         {
             return Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+        }
+
+        private static Reply Refused(Call call)
+        {
+            return Error(call, RefusedTokenCodes[call.Network], "invalid_access_token");
         }
 
         // Errors come in the body of a 200 reply, in each network's own shape.
