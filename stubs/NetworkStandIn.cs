@@ -101,6 +101,7 @@ namespace SuperSocialShare.Stubs
             listener.Prefixes.Add(string.Format("http://{0}:{1}/", IPAddress.Loopback, port));
             listener.Start();
             Task.Run(Listen);
+            // The hosts are registered by the first stand-in; later ones only become the target.
             lock (Forwarder.Instance)
             {
                 foreach (var host in routes.Keys.Select(k => k.Substring(0, k.IndexOf('/'))).Distinct())
@@ -267,9 +268,9 @@ namespace SuperSocialShare.Stubs
                     text = WebUtility.UrlDecode(text);
                 }
                 if (string.IsNullOrEmpty(text)) return Error(call, 400, "empty text");
-                var post = new Post { Network = call.Network, Account = grant.Account.Name, Text = text };
-                post.Picture = pictureField != null && call.Files.TryGetValue(pictureField, out var pic) ? pic : null;
-                posts.Add(post);
+                Picture picture = null;
+                if (pictureField != null) call.Files.TryGetValue(pictureField, out picture);
+                posts.Add(new Post { Network = call.Network, Account = grant.Account.Name, Text = text, Picture = picture });
                 return Json(new { id = posts.Count, text = text });
             };
         }
@@ -480,7 +481,7 @@ namespace SuperSocialShare.Stubs
                     if (length >= 0) end = pos + length;
                     if (name != null && fileName != null)
                     {
-                        Files[name] = new Picture { Data = body.Skip(pos).Take(end - pos).ToArray(), FileName = fileName };
+                        Files[name] = new Picture { Data = body.AsSpan(pos, end - pos).ToArray(), FileName = fileName };
                     }
                     else if (name != null)
                     {
