@@ -17,7 +17,7 @@ namespace SuperSocialShare.Tests
     /// </summary>
     public abstract class NetworkTest : IDisposable
     {
-        protected const string Account = "alice";
+        protected const string Account = "张伟 Wei";
         protected readonly NetworkStandIn StandIn = new NetworkStandIn();
 
         public static TheoryData<SocialType> Networks = new TheoryData<SocialType>

@@ -10,7 +10,7 @@ namespace SuperSocialShare.Tests
 {
     public class ShareTests : NetworkTest
     {
-        private const string Text = "你好 world";
+        private const string Text = "你好 world & more + 1";
         private static readonly byte[] Jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 0x00, 0x10, 0x4A, 0x46, 0x49, 0x46, 0x0D, 0x0A };
         private static readonly byte[] Png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0x00, 0x0A };
 

@@ -100,7 +100,7 @@ namespace SuperSocialShare.Clients
             {
                 var requester = new HttpWebRequester();
                 requester.PostContentType = ContentType.APPLICATION_X_WWW_FORM_URLENCODED;
-                requester.Parameters.Add(new RequestParameter("status", text));
+                requester.Parameters.Add(new RequestParameter("status", System.Net.WebUtility.UrlEncode(text)));
                 requester.Parameters.Add(new RequestParameter("access_token", info.AccessToken));
                 requester.RequestCompleted += new RequestCompletedEventHandler(requester_RequestCompleted);
                 requester.BeginRequest(UpdateStatusUrl, 1, "POST");

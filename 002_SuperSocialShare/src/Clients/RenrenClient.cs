@@ -124,7 +124,7 @@ namespace SuperSocialShare.Clients
                 var requester = new HttpWebRequester();
                 requester.PostContentType = ContentType.APPLICATION_X_WWW_FORM_URLENCODED;
                 requester.Parameters.Add(new RequestParameter("access_token", info.AccessToken));
-                requester.Parameters.Add(new RequestParameter("content", text));
+                requester.Parameters.Add(new RequestParameter("content", System.Net.WebUtility.UrlEncode(text)));
                 requester.RequestCompleted += new RequestCompletedEventHandler(requester_RequestCompleted);
                 requester.BeginRequest(UpdateStatusUrl, 1, "POST");
             }

@@ -121,7 +121,7 @@ namespace SuperSocialShare.Clients
                     HttpWebRequester requester = new HttpWebRequester();
                     requester.PostContentType = ContentType.APPLICATION_X_WWW_FORM_URLENCODED;
                     requester.Parameters.Add(new RequestParameter("format", "json"));
-                    requester.Parameters.Add(new RequestParameter("content", content));
+                    requester.Parameters.Add(new RequestParameter("content", System.Net.WebUtility.UrlEncode(content)));
                     // clientip is always sent as an empty string.
                     requester.Parameters.Add(new RequestParameter("clientip", string.Empty));
                     requester.Parameters.Add(new RequestParameter("oauth_consumer_key", info.ClientId));
@@ -181,7 +181,7 @@ namespace SuperSocialShare.Clients
                                 info.AccessToken = Utility.GetRegexContent("(?<=access_token=)[^&]*", e.Result);
                                 // Convert.ToInt32 throws if the reply has no expires_in value.
                                 info.Expires = Convert.ToInt32(Utility.GetRegexContent("(?<=expires_in=)[^&]*", e.Result));
-                                info.UserInfo = new UserInfo() { UserName = Utility.GetRegexContent(@"(?<=nick=)[^&]*", e.Result) };
+                                info.UserInfo = new UserInfo() { UserName = System.Net.WebUtility.UrlDecode(Utility.GetRegexContent(@"(?<=nick=)[^&]*", e.Result)) };
                                 asyncEventArgs.Result = info;
                             }
 
