@@ -261,8 +261,8 @@ namespace SuperSocialShare.Stubs
                 var grant = Holder(call);
                 if (grant == null) return Refused(call);
                 string text = call.Param(textField);
-                // Sina's and SoHu's clients URL-encode the status: a form body's decoding undoes
-                // that, a multipart body keeps it.
+                // A form body's decoding undoes the clients' URL-encoding; Sina's and SoHu's also
+                // URL-encode the status in a multipart body, which keeps it.
                 if (call.IsMultipart && (call.Network == SocialType.Sina || call.Network == SocialType.SoHu))
                 {
                     text = WebUtility.UrlDecode(text);
