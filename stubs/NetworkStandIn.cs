@@ -223,7 +223,9 @@ namespace SuperSocialShare.Stubs
             if (!codes.TryGetValue(code, out var grant) || grant.Network != call.Network || grant.ClientId != clientId
                 || !apps.TryGetValue(clientId, out var secret) || secret != call.Param("client_secret"))
             {
-                return Error(call, 400, "invalid_grant");
+                // Renren's token endpoint answers in OAuth's own shape, with no numeric code.
+                return call.Network == SocialType.Renren ? Json(new { error = "invalid_grant", error_description = "unknown or used code" })
+                    : Error(call, 400, "invalid_grant");
             }
             codes.Remove(code);
             return answer(Issue(grant), grant.Account);

@@ -61,6 +61,18 @@ namespace SuperSocialShare.Tests
         }
 
         [Fact]
+        public void A_picture_too_short_to_name_reaches_ShareCompleted_with_an_error()
+        {
+            var client = CreateClient(SocialType.Sina);
+            SignIn(client);
+
+            var e = Share(client, c => c.ShareTextWithImage(Text, new byte[] { 0xFF, 0xD8 }));
+
+            Assert.NotNull(e.Error);
+            Assert.Empty(StandIn.Posts);
+        }
+
+        [Fact]
         public void Sina_revoke_ends_the_token_and_drops_the_stored_authorization()
         {
             var client = CreateClient(SocialType.Sina);
@@ -76,17 +88,19 @@ namespace SuperSocialShare.Tests
         }
 
         [Theory]
-        [InlineData(SocialType.Sina, 21332)]
-        [InlineData(SocialType.Tencent, 36)]
-        [InlineData(SocialType.SoHu, 40101)]
-        public void A_refused_token_reaches_ShareCompleted_with_the_network_error_code(SocialType type, int code)
+        [InlineData(SocialType.Sina, 21332, false)]
+        [InlineData(SocialType.Tencent, 36, false)]
+        [InlineData(SocialType.SoHu, 40101, false)]
+        [InlineData(SocialType.NetEase, 401, true)]
+        public void A_refused_token_reaches_ShareCompleted_with_the_network_error_code(SocialType type, int code, bool picture)
         {
             AuthorizeInfo unknown = type == SocialType.Sina ? new SinaAuthorizeInfo { access_token = "unknown", expires_in = 60 }
                 : type == SocialType.Tencent ? new TencentAuthorizeInfo { AccessToken = "unknown", OpenID = "unknown", ClientId = "app-key" }
-                : new SoHuAuthorizeInfo { AccessToken = "unknown" };
+                : type == SocialType.SoHu ? new SoHuAuthorizeInfo { AccessToken = "unknown" }
+                : (AuthorizeInfo)new NetEaseAuthorizeInfo { AccessToken = "unknown" };
             AuthorizeManager.Save(unknown, type);
 
-            var e = Share(CreateClient(type), c => c.ShareText(Text));
+            var e = Share(CreateClient(type), c => { if (picture) c.ShareTextWithImage(Text, Jpeg); else c.ShareText(Text); });
 
             Assert.Equal(code, e.Error.ErrorCode);
             Assert.Empty(StandIn.Posts);

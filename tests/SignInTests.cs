@@ -20,17 +20,20 @@ namespace SuperSocialShare.Tests
             Assert.True(AuthorizeManager.IsAuthorizeValid(type));
         }
 
-        [Fact]
-        public void A_used_code_gets_an_error_and_nothing_is_stored()
+        // Renren answers a used code in OAuth's shape, with no numeric code.
+        [Theory]
+        [InlineData(SocialType.Sina)]
+        [InlineData(SocialType.Renren)]
+        public void A_used_code_gets_an_error_and_nothing_is_stored(SocialType type)
         {
-            var landing = PhoneBrowser.Navigate(CreateClient(SocialType.Sina).GetRequestAuthorizeUrl());
-            Assert.Null(SignIn(CreateClient(SocialType.Sina), landing).Error);
-            AuthorizeManager.DeleteAuthorizeInfo(SocialType.Sina);
+            var landing = PhoneBrowser.Navigate(CreateClient(type).GetRequestAuthorizeUrl());
+            Assert.Null(SignIn(CreateClient(type), landing).Error);
+            AuthorizeManager.DeleteAuthorizeInfo(type);
 
-            var e = SignIn(CreateClient(SocialType.Sina), landing);
+            var e = SignIn(CreateClient(type), landing);
 
-            Assert.NotEqual(0, e.Error.ErrorCode);
-            Assert.Null(AuthorizeManager.GetAuthorizeInfo(SocialType.Sina));
+            Assert.Equal("invalid_grant", e.Error.Message);
+            Assert.Null(AuthorizeManager.GetAuthorizeInfo(type));
         }
     }
 }

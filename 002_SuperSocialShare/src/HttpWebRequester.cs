@@ -107,7 +107,7 @@ namespace SuperSocialShare
             }
         }
         /// <summary>
-        /// Writes the body, then asks for the response. Only WebException is reported through
+        /// Writes the body, then asks for the response. Any failure is reported through
         /// RequestCompleted.
         /// </summary>
         private void GetRequestStreamCallback(IAsyncResult asynchronousResult)
@@ -141,7 +141,7 @@ namespace SuperSocialShare
                 // upload.
                 webrequest.BeginGetResponse(new AsyncCallback(ResponseCallback), webrequest);
             }
-            catch (WebException error)
+            catch (Exception error)
             {
                 e.Error = error;
                 if (RequestCompleted != null)
@@ -186,14 +186,16 @@ namespace SuperSocialShare
             try
             {
                 var webrequest = (HttpWebRequest)asynchronousResult.AsyncState;
-                var webresponse = (HttpWebResponse)webrequest.EndGetResponse(asynchronousResult);
-                var stream = webresponse.GetResponseStream();
-                var mysreader = new StreamReader(stream);
-                var val = mysreader.ReadToEnd();
-                e.Result = val;
-                stream.Close();
+                using (var webresponse = (HttpWebResponse)webrequest.EndGetResponse(asynchronousResult))
+                {
+                    var stream = webresponse.GetResponseStream();
+                    var mysreader = new StreamReader(stream);
+                    var val = mysreader.ReadToEnd();
+                    e.Result = val;
+                    stream.Close();
+                }
             }
-            catch(WebException err)
+            catch(Exception err)
             {
                 e.Error = err;
             }
@@ -203,8 +205,9 @@ namespace SuperSocialShare
             }
         }
         /// <summary>
-        /// Writes each parameter as a multipart part, starting with "--boundary". Binary values are
-        /// written as raw bytes between text headers. Closing the writer also closes postStream.
+        /// Writes each parameter as a multipart part, starting with "--boundary"; a text value that
+        /// formats to empty gets no part. Binary values are written as raw bytes between text
+        /// headers. Closing the writer also closes postStream.
         /// </summary>
         private void WritePostData(string boundary, Stream postStream)
         {
@@ -215,12 +218,12 @@ namespace SuperSocialShare
 
             foreach (var param in Parameters)
             {
-                writer.WriteLine(form_item_separator);
                 if (!param.IsBinaryData)
                 {
                     var val = string.Format("{0}", param.Value);
                     if (!string.IsNullOrEmpty(val))
                     {
+                        writer.WriteLine(form_item_separator);
                         writer.WriteLine("Content-Disposition: form-data; name=\"{0}\"", param.Name);
                         writer.WriteLine();
                         writer.WriteLine(val);
@@ -229,6 +232,7 @@ namespace SuperSocialShare
                 else
                 {
                     var data = (byte[])param.Value;
+                    writer.WriteLine(form_item_separator);
                     writer.WriteLine("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"", 
                                         param.Name,
                                         CreateImageName(data));

@@ -127,8 +127,8 @@ namespace SuperSocialShare.Clients
                     {
                         string flag = "upload_image_url";
 
-                        // If the reply lacks the address key, neither a share nor ShareCompleted
-                        // follows.
+                        // If the reply lacks the address key, no share follows and ShareCompleted
+                        // carries the reply's error.
                         if (e.Result.Contains(flag))
                         {
                             string prefix = "(?<=\"" + flag + "\"[\\s\\S]*?:[\\s\\S]*?\").*?(?=\")";
@@ -140,6 +140,11 @@ namespace SuperSocialShare.Clients
                                 text += image_url;
                             }
                             ShareText(text);
+                        }
+                        else
+                        {
+                            args.Error = Helper.JsonConverter.GetObjectFromJsonString<ErrorBase>(e.Result) ?? new ErrorBase();
+                            OnShareCompleted(args);
                         }
                     }
                     else

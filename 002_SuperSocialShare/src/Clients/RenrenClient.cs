@@ -166,8 +166,8 @@ namespace SuperSocialShare.Clients
 
                 if (ctx == 0)
                 {
-                    // A reply without access_token leaves Result null, and the error may be null
-                    // too if no error code was parsed.
+                    // A reply without access_token leaves Result null and is reported as an error,
+                    // with or without an error code.
                     RenrenAuthorizeInfo info = Helper.JsonConverter.GetObjectFromJsonString<RenrenAuthorizeInfo>(e.Result);
                     if (info != null && !string.IsNullOrEmpty(info.AccessToken))
                     {
@@ -179,6 +179,10 @@ namespace SuperSocialShare.Clients
                         // This record is not saved here; storing it is left to whoever handles the
                         // event.
                         args.Result = info;
+                    }
+                    else if (args.Error == null)
+                    {
+                        args.Error = error ?? new RenrenError();
                     }
 
                     OnGetAuthorizeInfoCompleted(args);

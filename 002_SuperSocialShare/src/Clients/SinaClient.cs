@@ -59,7 +59,6 @@ namespace SuperSocialShare.Clients
             Dictionary<string, object> dict = new Dictionary<string, object>()
                                             {
                                                 {"client_id", base.ClientId},
-                                                {"client_secret", base.ClientSecret},
                                                 {"display","mobile"},
                                                 {"response_type","code"},
                                                 {"redirect_uri", base.CallbackUrl}
@@ -233,9 +232,10 @@ namespace SuperSocialShare.Clients
                         break;
                     case 3:
                         {
-                            // The revoke reply is read as its own result type. Stored
-                            // authorization is deleted only when the service reports success.
-                            SinaRevokeAuthorizeResult result = JsonConverter.GetObjectFromJsonString(e.Result, typeof(SinaRevokeAuthorizeResult)) as SinaRevokeAuthorizeResult;
+                            // The revoke reply is read as its own result type; one that can't be
+                            // read is unsuccessful. Stored authorization is deleted only when the
+                            // service reports success.
+                            SinaRevokeAuthorizeResult result = JsonConverter.GetObjectFromJsonString(e.Result, typeof(SinaRevokeAuthorizeResult)) as SinaRevokeAuthorizeResult ?? new SinaRevokeAuthorizeResult();
                             if (result.IsSuccess)
                             {
                                 AuthorizeManager.DeleteAuthorizeInfo(this.SocialType);

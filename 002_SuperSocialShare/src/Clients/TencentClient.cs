@@ -7,8 +7,8 @@ using SuperSocialShare.Helper;
 namespace SuperSocialShare.Clients
 {
 	/// <summary>
-	/// Tencent client. State 0 is the token exchange; any other state is reported as a share. The
-	/// request built by GetUserInfoAsync uses state 3, so its reply is also reported as a share.
+	/// Tencent client. State 0 is the token exchange, state 3 the user info request built by
+	/// GetUserInfoAsync; any other state is reported as a share.
 	/// </summary>
 	public class TencentClient : SocialClient
 	{
@@ -188,6 +188,14 @@ namespace SuperSocialShare.Clients
                             this.OnGetAuthorizeInfoCompleted(asyncEventArgs);
                         }
                         break;
+                    case 3:
+                        {
+                            UserInfo userInfo = new UserInfo();
+                            userInfo.Fill(e.Result, this.SocialType);
+                            asyncEventArgs.Result = userInfo;
+                            this.OnGetUserInfoCompleted(asyncEventArgs);
+                        }
+                        break;
                     default:
                         {
                             this.OnShareCompleted(asyncEventArgs);
@@ -203,6 +211,10 @@ namespace SuperSocialShare.Clients
                     case 0:
                         {
                             this.OnGetAuthorizeInfoCompleted(asyncEventArgs);
+                        } break;
+                    case 3:
+                        {
+                            this.OnGetUserInfoCompleted(asyncEventArgs);
                         } break;
                     default:
                         {

@@ -54,8 +54,8 @@ namespace SuperSocialShare.Controls
             // Client must be set before this is called.
             Uri uri = new Uri(Client.GetRequestAuthorizeUrl());
             // Subscribing before navigating ensures the handler is attached before any redirect
-            // can be processed. Each call adds another handler, so AuthorizeCompleted is raised
-            // once per call made.
+            // can be processed. An earlier call's handler is removed first, so it is attached once.
+            Client.GetAuthorizeInfoCompleted -= new SocialClient.GetAuthorizeInfoCompletedEventHandler(Client_GetAuthorizeInfoCompleted);
             Client.GetAuthorizeInfoCompleted += new SocialClient.GetAuthorizeInfoCompletedEventHandler(Client_GetAuthorizeInfoCompleted);
             WebBrowser.Navigate(uri);
         }

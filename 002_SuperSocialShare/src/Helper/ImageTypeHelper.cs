@@ -35,7 +35,7 @@ namespace SuperSocialShare.Helper
                 case ImageType.GIF:
                     return "image/gif";
                 case ImageType.JPEG:
-                    return "image/jpg";
+                    return "image/jpeg";
                 case ImageType.PNG:
                     return "image/png";
                 default:
