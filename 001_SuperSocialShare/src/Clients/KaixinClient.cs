@@ -16,7 +16,7 @@ namespace SuperSocialShare.Clients
         {
             get
             {
-                return "http://api.kaixin001.com/oauth2/authorize";
+                return "https://api.kaixin001.com/oauth2/authorize";
             }
         }
 
@@ -44,7 +44,6 @@ namespace SuperSocialShare.Clients
             Dictionary<string, object> inputDic = new Dictionary<string, object>()
             {
                 {"client_id",ClientId},
-                {"client_secret",ClientSecret},
                 {"scope","create_records"},
                 {"response_type","token"},
                 {"oauth_client",1},
@@ -116,8 +115,7 @@ namespace SuperSocialShare.Clients
         {
             AsyncEventArgs eventArgs = new AsyncEventArgs();
             int iRelevantAction = Convert.ToInt32(e.UserData);
-            // Only requests that complete without a transport error reach the switch. Nothing is
-            // raised for a failed request in this client.
+            // A failed request raises the same completion event as its reply would.
             if (e.Error == null)
             {
                 switch (iRelevantAction)
@@ -133,6 +131,19 @@ namespace SuperSocialShare.Clients
                         UserInfo userinfo = new UserInfo();
                         userinfo.Fill(e.Result, this.SocialType);
                         eventArgs.Result = userinfo;
+                        OnGetUserInfoCompleted(eventArgs);
+                        break;
+                }
+            }
+            else
+            {
+                eventArgs.Error = e.Error;
+                switch (iRelevantAction)
+                {
+                    case RelevantAction.SHARE:
+                        OnShareCompleted(false, new ErrorBase() { ErrorMessage = e.Error.Message });
+                        break;
+                    case RelevantAction.GET_USERINFO:
                         OnGetUserInfoCompleted(eventArgs);
                         break;
                 }

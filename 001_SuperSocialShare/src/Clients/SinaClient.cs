@@ -80,7 +80,6 @@ namespace SuperSocialShare.Clients
             Dictionary<string, object> inputDic = new Dictionary<string, object>()
             {
                 {"client_id",ClientId},
-                {"client_secret",ClientSecret},
                 {"display","mobile"},
                 {"response_type", "code"},
                 {"redirect_uri",CallbackUrl}
@@ -285,7 +284,7 @@ namespace SuperSocialShare.Clients
                         //{
                         //    "result":"true"
                         //}
-                        SinaRevokeAuthorizeResult sinaResult = JsonConverter.GetObjectFromJsonString(e.Result, typeof(SinaRevokeAuthorizeResult)) as SinaRevokeAuthorizeResult;
+                        SinaRevokeAuthorizeResult sinaResult = JsonConverter.GetObjectFromJsonString(e.Result, typeof(SinaRevokeAuthorizeResult)) as SinaRevokeAuthorizeResult ?? new SinaRevokeAuthorizeResult();
                         if (sinaResult.IsSuccess)
                         {
                             // The local authorization is deleted only after Sina reports that
@@ -298,8 +297,7 @@ namespace SuperSocialShare.Clients
             }
             else
             {
-                // Transport errors are reported only for the token exchange and user info
-                // requests. Share and revoke failures raise no event.
+                // A failed share or revoke is reported as unsuccessful.
                 eventArgs.Error = e.Error;
                 switch (iRelevantAction)
                 {
@@ -308,6 +306,12 @@ namespace SuperSocialShare.Clients
                         break;
                     case RelevantAction.GET_USERINFO:
                         OnGetUserInfoCompleted(eventArgs);
+                        break;
+                    case RelevantAction.SHARE_TEXT:
+                        OnShareCompleted(false, new ErrorBase() { ErrorMessage = e.Error.Message });
+                        break;
+                    case RelevantAction.REVOKE_AUTHORIZE:
+                        OnRevokeAuthorizeCompleted(new SinaRevokeAuthorizeResult());
                         break;
                 }
             }

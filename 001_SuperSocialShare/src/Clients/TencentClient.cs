@@ -142,7 +142,7 @@ namespace SuperSocialShare.Clients
                 // POST itself carries no body parameters.
                 Dictionary<string, object> inputDic = new Dictionary<string, object>()
                 {
-                    {"format","xml"}, // 可以使用xml或者json
+                    {"format","json"}, // 可以使用xml或者json
                     {"content",content},
                     {"oauth_consumer_key",ClientId},
                     {"access_token",authorizeInfo.AccessToken},
@@ -199,9 +199,8 @@ namespace SuperSocialShare.Clients
                 var requester = new HttpWebRequester();
                 requester.PostContentType = ContentType.MULTIPART_FORM_DATA;
                 requester.Parameters.Add(new RequestParameter("format", "json"));
-                // The content is URL-encoded before it goes into the multipart body, while the
-                // picture bytes are added as they are.
-                requester.Parameters.Add(new RequestParameter("content", System.Net.HttpUtility.UrlEncode(content)));
+                // The content and the picture bytes go into the multipart body as they are.
+                requester.Parameters.Add(new RequestParameter("content", content));
                 requester.Parameters.Add(new RequestParameter("pic", imgdata));
                 requester.Parameters.Add(new RequestParameter("oauth_consumer_key", ClientId));
                 requester.Parameters.Add(new RequestParameter("access_token", authorizeInfo.AccessToken));
@@ -247,7 +246,7 @@ namespace SuperSocialShare.Clients
             // UserData is the RelevantAction passed to BeginRequest and selects the completion
             // event to raise.
             int iRelevantAction = Convert.ToInt32(e.UserData);
-            // Only requests without a transport error raise events in this client.
+            // A failed request raises the same completion event as its reply would.
             if (e.Error == null)
             {
                 switch (iRelevantAction)
@@ -263,6 +262,19 @@ namespace SuperSocialShare.Clients
                         UserInfo userinfo = new UserInfo();
                         userinfo.Fill(e.Result, this.SocialType);
                         eventArgs.Result = userinfo;
+                        OnGetUserInfoCompleted(eventArgs);
+                        break;
+                }
+            }
+            else
+            {
+                eventArgs.Error = e.Error;
+                switch (iRelevantAction)
+                {
+                    case RelevantAction.SHARE:
+                        OnShareCompleted(false, new ErrorBase() { ErrorMessage = e.Error.Message });
+                        break;
+                    case RelevantAction.GET_USERINFO:
                         OnGetUserInfoCompleted(eventArgs);
                         break;
                 }

@@ -144,7 +144,7 @@ namespace SuperSocialShare.Controls
                                 Result = authorizeInfo
                             };
                             Client_GetAuthorizeInfoCompleted(null, eventArgs);
-
+                            _tag = true;
                         }
                         break;
                     default:
@@ -157,10 +157,12 @@ namespace SuperSocialShare.Controls
             if (e.Error == null)
             {
                 AuthorizeInfo authorizeInfo = e.Result as AuthorizeInfo;
-                // The caller's event is raised only when both the token and the profile steps
-                // succeed. The same args object is reused to carry the stored info.
-                Client.GetUserInfoCompleted += (a, b) =>
+                // The caller's event carries the stored info when both the token and the profile
+                // steps succeed, else the failing step's error. The handler removes itself.
+                SocialClient.GetUserInfoCompletedEventHandler handler = null;
+                handler = (a, b) =>
                 {
+                    Client.GetUserInfoCompleted -= handler;
                     if (b.Error == null)
                     {
                         authorizeInfo.UserInfo = b.Result as UserInfo;
@@ -171,8 +173,17 @@ namespace SuperSocialShare.Controls
                             m_authorizeCompleted(e);
                         }
                     }
+                    else if (m_authorizeCompleted != null)
+                    {
+                        m_authorizeCompleted(b);
+                    }
                 };
+                Client.GetUserInfoCompleted += handler;
                 Client.GetUserInfoAsync(authorizeInfo);
+            }
+            else if (m_authorizeCompleted != null)
+            {
+                m_authorizeCompleted(e);
             }
         }
 
