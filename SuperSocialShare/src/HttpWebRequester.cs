@@ -189,9 +189,8 @@ namespace SuperSocialShare
                 using (var webresponse = (HttpWebResponse)webrequest.EndGetResponse(asynchronousResult))
                 {
                     var stream = webresponse.GetResponseStream();
-                    var mysreader = new StreamReader(stream);
-                    var val = mysreader.ReadToEnd();
-                    e.Result = val;
+                    var reader = new StreamReader(stream);
+                    e.Result = reader.ReadToEnd();
                     stream.Close();
                 }
             }
@@ -214,7 +213,7 @@ namespace SuperSocialShare
             StreamWriter writer = new StreamWriter(postStream);
 
             var form_item_separator = string.Format("--{0}", boundary);
-            var end_boarder = string.Format("--{0}--", boundary);
+            var end_boundary = string.Format("--{0}--", boundary);
 
             foreach (var param in Parameters)
             {
@@ -252,7 +251,7 @@ namespace SuperSocialShare
 
             }
             // The closing delimiter "--boundary--" marks the end of the form.
-            writer.WriteLine(end_boarder);
+            writer.WriteLine(end_boundary);
             writer.Flush();
             writer.Close();
         }

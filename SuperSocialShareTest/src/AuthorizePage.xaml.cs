@@ -33,7 +33,7 @@ namespace SuperSocialShareTest
         private const string KaixinCallbackUrl = "";
 
         private const string RenrenAppKey = "";
-        private const string RenrenAppSescret = "";
+        private const string RenrenAppSecret = "";
         private const string RenrenCallbackUrl = "";
 
 
@@ -63,7 +63,7 @@ namespace SuperSocialShareTest
 
             // The switch below writes through AuthorizeControl.Client, so the client must be
             // assigned first.
-            AuthorizeControl.Client = App.CurrentClient as SocialClient;
+            AuthorizeControl.Client = App.CurrentClient;
 
             // A SocialType with no case here leaves the client's id, secret and callback as they
             // were.
@@ -86,7 +86,7 @@ namespace SuperSocialShareTest
                     break;
                 case SocialType.Renren:
                     AuthorizeControl.Client.ClientId = RenrenAppKey;
-                    AuthorizeControl.Client.ClientSecret = RenrenAppSescret;
+                    AuthorizeControl.Client.ClientSecret = RenrenAppSecret;
                     AuthorizeControl.Client.CallbackUrl = RenrenCallbackUrl;
                     break;
                 case SocialType.SoHu:

@@ -131,8 +131,8 @@ namespace SuperSocialShare.Clients
                         // carries the reply's error.
                         if (e.Result.Contains(flag))
                         {
-                            string prefix = "(?<=\"" + flag + "\"[\\s\\S]*?:[\\s\\S]*?\").*?(?=\")";
-                            string image_url = Utility.GetRegexContent(prefix, e.Result);
+                            string pattern = "(?<=\"" + flag + "\"[\\s\\S]*?:[\\s\\S]*?\").*?(?=\")";
+                            string image_url = Utility.GetRegexContent(pattern, e.Result);
                             if (!string.IsNullOrEmpty(image_url))
                             {
                                 // Appended with no separator, so callers wanting a space must end

@@ -176,7 +176,7 @@ namespace SuperSocialShare.Clients
         private void requester_RequestCompleted(RequestCompletedEventArgs e)
         {
             AsyncEventArgs asyncEventArgs = new AsyncEventArgs();
-            int defineState = Convert.ToInt32(e.UserData);
+            int state = Convert.ToInt32(e.UserData);
             if (e.Error == null)
             {
                 SinaError error = JsonConverter.GetObjectFromJsonString(e.Result, typeof(SinaError)) as SinaError;
@@ -184,7 +184,7 @@ namespace SuperSocialShare.Clients
                 {
                     asyncEventArgs.Error = error;
                 }
-                switch (defineState)
+                switch (state)
                 {
                     case 0:
                         {
@@ -252,7 +252,7 @@ namespace SuperSocialShare.Clients
                 // A transport failure is wrapped so callers get the same error type as for a
                 // service error.
                 asyncEventArgs.Error = new ErrorBase(e.Error);
-                switch (defineState)
+                switch (state)
                 {
                     case 0:
                     case 1:

@@ -132,7 +132,7 @@ namespace SuperSocialShare.Clients
         private void requester_RequestCompleted(RequestCompletedEventArgs e)
         {
             AsyncEventArgs asyncEventArgs = new AsyncEventArgs();
-            int defineState = Convert.ToInt32(e.UserData);
+            int state = Convert.ToInt32(e.UserData);
             if (e.Error == null)
             {
                 SoHuError error = JsonConverter.GetObjectFromJsonString<SoHuError>(e.Result);
@@ -140,7 +140,7 @@ namespace SuperSocialShare.Clients
                 {
                     asyncEventArgs.Error = error;
                 }
-                switch (defineState)
+                switch (state)
                 {
                     case 0:
                         {
@@ -168,7 +168,7 @@ namespace SuperSocialShare.Clients
             else
             {
                 asyncEventArgs.Error = new ErrorBase(e.Error);
-                switch (defineState)
+                switch (state)
                 {
                     case 0:
                         {

@@ -158,7 +158,7 @@ namespace SuperSocialShare.Clients
         private void requester_RequestCompleted(RequestCompletedEventArgs e)
         {
             AsyncEventArgs asyncEventArgs = new AsyncEventArgs();
-            int defineState = Convert.ToInt32(e.UserData);
+            int state = Convert.ToInt32(e.UserData);
             if (e.Error == null)
             {
                 TencentError error = JsonConverter.GetObjectFromJsonString<TencentError>(e.Result);
@@ -166,7 +166,7 @@ namespace SuperSocialShare.Clients
                 {
                     asyncEventArgs.Error = error;
                 }
-                switch (defineState)
+                switch (state)
                 {
                     // The token reply is parsed as key=value pairs, not JSON. The nickname from
                     // "nick" replaces the profile filled on the line before it.
@@ -206,7 +206,7 @@ namespace SuperSocialShare.Clients
             else
             {
                 asyncEventArgs.Error = new ErrorBase(e.Error);
-                switch (defineState)
+                switch (state)
                 {
                     case 0:
                         {

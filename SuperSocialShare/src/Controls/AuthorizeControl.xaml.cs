@@ -24,7 +24,7 @@ namespace SuperSocialShare.Controls
         /// Set once the redirect carrying credentials has been handed to Client. Nothing here
         /// clears it, so each instance processes at most one authorization response.
         /// </summary>
-        bool _flag = false;
+        bool _responseHandled = false;
         #endregion
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace SuperSocialShare.Controls
         {
             indicator.Visibility = Visibility.Visible;
             string uri = e.Uri.AbsoluteUri;
-            if (!_flag)
+            if (!_responseHandled)
             {
                 switch (Client.SocialType)
                 {
@@ -85,7 +85,7 @@ namespace SuperSocialShare.Controls
                         if (uri.Contains("?code="))
                         {
                             Client.ProcessResponseDataOfAuthorize(uri);
-                            _flag = true;
+                            _responseHandled = true;
                         }
                         break;
                     case SocialType.KaiXin:
@@ -94,7 +94,7 @@ namespace SuperSocialShare.Controls
                         if (uri.Contains("access_token="))
                         {
                             Client.ProcessResponseDataOfAuthorize(uri);
-                            _flag = true;
+                            _responseHandled = true;
                         }
                         break;
                 }
