@@ -110,9 +110,9 @@ namespace SuperSocialShare.Clients
         }
 
         /// <summary>
-        /// Reads the token and lifetime from the redirect. If expires_in is missing, the empty
-        /// string makes Convert.ToInt32 throw. The info is saved before the profile request because
-        /// the handler reads it from the store.
+        /// Reads the token and lifetime from the redirect. If expires_in is missing, Convert.ToInt32
+        /// gets null and gives 0. The info is saved before the profile request because the handler
+        /// reads it from the store.
         /// </summary>
         internal override void ProcessResponseDataOfAuthorize(string data)
         {

@@ -179,7 +179,7 @@ namespace SuperSocialShare.Clients
                                 userInfo.Fill(e.Result, this.SocialType);
                                 info.UserInfo = userInfo;
                                 info.AccessToken = Utility.GetRegexContent("(?<=access_token=)[^&]*", e.Result);
-                                // Convert.ToInt32 throws if the reply has no expires_in value.
+                                // With no expires_in in the reply, Convert.ToInt32(null) gives 0.
                                 info.Expires = Convert.ToInt32(Utility.GetRegexContent("(?<=expires_in=)[^&]*", e.Result));
                                 info.UserInfo = new UserInfo() { UserName = System.Net.WebUtility.UrlDecode(Utility.GetRegexContent(@"(?<=nick=)[^&]*", e.Result)) };
                                 asyncEventArgs.Result = info;
